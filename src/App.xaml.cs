@@ -1,0 +1,8 @@
+using System.Windows;
+
+namespace 线路绘图工具
+{
+    public partial class App : System.Windows.Application
+    {
+    }
+}
