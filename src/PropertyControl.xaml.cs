@@ -64,9 +64,9 @@ namespace 线路绘图工具
             try
             {
                 Section.DefaultDirection dir = (Section.DefaultDirection)Enum.Parse(typeof(Section.DefaultDirection), value);
-                // Values beyond Bottom are rejected even when Enum.Parse accepts them, including
+                // Values beyond DirNone are rejected even when Enum.Parse accepts them, including
                 // plain numbers.
-                if (dir <= Section.DefaultDirection.Bottom)
+                if (dir <= Section.DefaultDirection.DirNone)
                 {
                     info.SetValue(obj_, dir);
                 }
@@ -82,7 +82,7 @@ namespace 线路绘图工具
             try
             {
                 Signal.SignalType signalType = (Signal.SignalType)Enum.Parse(typeof(Signal.SignalType), value);
-                if (signalType <= Signal.SignalType.NonsemaphoreW)
+                if (signalType <= Signal.SignalType.L5_黄闪黄)
                 {
                     info.SetValue(obj_, signalType);
                 }
