@@ -71,8 +71,6 @@ namespace 线路绘图工具
          base.ReadXml(reader);
 
          (graphics_[0] as Rectangle).BackBrush = Brushes.Yellow;
-
-         reader.Skip();
       }
 
       public override void WriteXml(XmlWriter writer)
