@@ -147,6 +147,8 @@ namespace 线路绘图工具
         {
             sortedElements_.Clear();
             SortedElements.Clear();
+            SwitchSections.Clear();
+            DoubleSwitches.Clear();
             // Counters restart at zero on every sort, so IDs are always dense from 0, and one
             // sequence runs on across all CIs.
             Array.Clear(curIDs_, 0, curIDs_.Length);
