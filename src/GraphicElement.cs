@@ -358,12 +358,12 @@ namespace 线路绘图工具
         }
 
         /// <summary>
-        /// Moves the element by -point and mirrors every graphic through the local origin.
-        /// Mirroring both axes equals a 180° turn.
+        /// Turns the element 180° about point / 2: its origin goes to point - TopLeft and every
+        /// graphic is mirrored through the local origin, which on both axes equals a 180° turn.
         /// </summary>
         internal virtual void Flip(Point point)
         {
-            TopLeft = TopLeft - new Vector(point.X, point.Y);
+            TopLeft = new Point(point.X - TopLeft.X, point.Y - TopLeft.Y);
             SwapLeftRight();
             SwapUpDown();
             this.InvalidateVisual();
