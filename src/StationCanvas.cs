@@ -206,15 +206,15 @@ namespace 线路绘图工具
             }
         }
 
-        // ie: station
+        // ie: station; the multi-selection rectangle is not an element and is left out
         private void AddOthers(int maxCI_ID)
         {
-            foreach (Object o in Children)
+            foreach (GraphicElement o in Children.OfType<GraphicElement>())
             {
                 bool bAdded = false;
                 foreach (SortedCIElements sortedCIElements in sortedElements_)
                 {
-                    if (sortedCIElements.SortedElements.Contains(o as GraphicElement))
+                    if (sortedCIElements.SortedElements.Contains(o))
                     {
                         bAdded = true;
                         break;
@@ -223,7 +223,7 @@ namespace 线路绘图工具
 
                 if (!bAdded)
                 {
-                    sortedElements_[maxCI_ID].SortedElements.Add(o as GraphicElement);
+                    sortedElements_[maxCI_ID].SortedElements.Add(o);
                 }
             }
         }
