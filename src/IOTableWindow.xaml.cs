@@ -185,6 +185,7 @@ namespace 线路绘图工具
                 // board.
                 bool bOneSection = false; // 第一个是Section
                 bool bSwitchSection = false; // 第二个是非Section设备
+                bool bSwitchSectionAdded = false;
                 // 同一个CI中，先检查是不是有道岔区段
                 foreach (var ci in sortedCI.SortedElements)
                 {
@@ -203,6 +204,7 @@ namespace 线路绘图工具
                         if (bOneSection && bSwitchSection) // 如果有道岔区段
                         {
                             AddSwitchSection(sortedCI.SwitchSections);
+                            bSwitchSectionAdded = true;
                             // Both flags are reset so the switch sections are only added again
                             // after another Section and non-Section pair.
                             bOneSection = false;
@@ -211,9 +213,11 @@ namespace 线路绘图工具
                         AddDevice(ci as TrackSideDevice);
                     }
                 }
-                // This requires both panels to hold at least one board, meaning the group must
-                // have added both an input and an output relay. Otherwise it indexes -1 and
-                // throws.
+                // Nothing followed the sections, so the switch sections go last.
+                if (bOneSection && !bSwitchSectionAdded)
+                {
+                    AddSwitchSection(sortedCI.SwitchSections);
+                }
                 MoveToNextBoard();
             }
             SaveIOItems(InputPanel, "InputIO.txt");
@@ -221,13 +225,15 @@ namespace 线路绘图工具
         }
 
         /// <summary>
-        /// Marks the last board as full, so the next AddRelay opens a new board instead of filling
-        /// the remaining ports.
+        /// Marks the last board of each panel that has one as full, so the next AddRelay opens a
+        /// new board instead of filling the remaining ports.
         /// </summary>
         private void MoveToNextBoard()
         {
-            (InputPanel.Children[InputPanel.Children.Count - 1] as IOBoardControl).PortFlag = IOBoardControl.MAX_PORT;
-            (OutputPanel.Children[OutputPanel.Children.Count - 1] as IOBoardControl).PortFlag = IOBoardControl.MAX_PORT;
+            if (InputPanel.Children.Count > 0)
+                (InputPanel.Children[InputPanel.Children.Count - 1] as IOBoardControl).PortFlag = IOBoardControl.MAX_PORT;
+            if (OutputPanel.Children.Count > 0)
+                (OutputPanel.Children[OutputPanel.Children.Count - 1] as IOBoardControl).PortFlag = IOBoardControl.MAX_PORT;
         }
 
         private void AddDevice(TrackSideDevice device)

@@ -64,10 +64,12 @@ namespace 线路绘图工具
         }
 
         /// <summary>
-        /// Records which end of the line is being dragged, so the mouse-up can snap that end.
+        /// Records which end of the line is being dragged, so the mouse-up can snap that end; a
+        /// press away from a line end clears it.
         /// </summary>
         public void OnMouseLeftButtonDown(MouseButtonEventArgs e, StationCanvas canvas)
         {
+            firstConnectLine_ = null;
             if (connectElement_ != null)
             {
                 firstConnectLine_ = connectElement_.GetConnectLine();
@@ -83,7 +85,7 @@ namespace 线路绘图工具
         {
             DoHitTest(e.GetPosition(canvas), canvas);
             TryAddElementToDevice(canvas);
-            if (connectElement_ != null)
+            if (connectElement_ != null && firstConnectLine_ != null)
             {
                 Point point = connectElement_.GetConnectPoint();
                 // Converts the connect point into the coordinates of the line's element before

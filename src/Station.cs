@@ -135,6 +135,7 @@ namespace 线路绘图工具
                 Devices.Add(new RelayButton()
                 {
                     Name = (i % 2 == 0 ? "EB" : "HD") + (i / 2),
+                    PreName = Name,
                     TopLeft = TopLeft
                 });
             }
@@ -144,6 +145,7 @@ namespace 线路绘图工具
                 {
                     Width = Width - 10,
                     Name = "PSD" + i,
+                    PreName = Name,
                     TopLeft = TopLeft
                 });
             }
