@@ -19,10 +19,9 @@ namespace 线路绘图工具
          set
          {
             // Only a real change flips the points, so assigning the same value twice never mirrors
-            // the arrow back.
+            // the arrow back. SwapLeftRight turns isLeft_ over.
             if (value != isLeft_)
             {
-               isLeft_ = value;
                SwapLeftRight();
             }
          }
@@ -64,11 +63,12 @@ namespace 线路绘图工具
       }
 
       /// <summary>
-      /// Mirrors about x=0, for example (30,-5) becomes (-30,-5); calling it twice restores the
-      /// original shape.
+      /// Mirrors about x=0, for example (30,-5) becomes (-30,-5), and turns isLeft_ over;
+      /// calling it twice restores the original shape.
       /// </summary>
       public override void SwapLeftRight()
       {
+         isLeft_ = !isLeft_;
         for(int i = 0; i < 7; i++)
          {
             pts_[i].X = -pts_[i].X;

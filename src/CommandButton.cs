@@ -66,8 +66,9 @@ namespace 线路绘图工具
          if (graphics_.Count > 0)
          {
             var rc = graphics_[0] as Rectangle;
-            // Centres the name inside the button, for example (80-40)/2 = 20 for text 40 wide.
-            namePoint_ = new Point((rc.Width - formattedName_.Width) / 2, (rc.Height - formattedName_.Height) / 2);
+            // Centres the name inside the button where it lies, for example (80-40)/2 = 20 for text
+            // 40 wide at Left 0.
+            namePoint_ = new Point(rc.Left + (rc.Width - formattedName_.Width) / 2, rc.Top + (rc.Height - formattedName_.Height) / 2);
          }
       }
       public override void ReadXml(XmlReader reader)

@@ -65,6 +65,12 @@ namespace 线路绘图工具
 
         public virtual void SetDefaultNamePos() { }
 
+        internal override void Flip(Point point)
+        {
+            base.Flip(point);
+            SetDefaultNamePos();
+        }
+
         public override void ReadXml(XmlReader reader)
         {
             try

@@ -360,12 +360,15 @@ namespace 线路绘图工具
         /// <summary>
         /// Turns the element 180° about point / 2: its origin goes to point - TopLeft and every
         /// graphic is mirrored through the local origin, which on both axes equals a 180° turn.
+        /// The pivot of the render transform is mirrored too.
         /// </summary>
         internal virtual void Flip(Point point)
         {
             TopLeft = new Point(point.X - TopLeft.X, point.Y - TopLeft.Y);
             SwapLeftRight();
             SwapUpDown();
+            rotatePoint_ = new Point(-rotatePoint_.X, -rotatePoint_.Y);
+            Angle = Angle;
             this.InvalidateVisual();
         }
     }

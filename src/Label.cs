@@ -107,6 +107,17 @@ namespace 线路绘图工具
             point_.Offset(x, y);
         }
 
+        // The text stays upright, so a mirror turns its box: the point moves by the text's size.
+        public override void SwapLeftRight()
+        {
+            point_.X = -point_.X - formattedText_.Width;
+        }
+
+        public override void SwapUpDown()
+        {
+            point_.Y = -point_.Y - formattedText_.Height;
+        }
+
         public override void ReadXml(XmlReader reader)
         {
             // Attributes are applied in order; a failure leaves the later ones at their old

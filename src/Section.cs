@@ -211,12 +211,6 @@ namespace 线路绘图工具
             }
         }
 
-        internal override void Flip(Point point)
-        {
-            base.Flip(point);
-            SetDefaultNamePos();
-        }
-
         internal void AddRelayDevice(Station station, int i)
         {
             relayDevices_.Clear();

@@ -128,6 +128,13 @@ namespace 线路绘图工具
                 -Signal.Margin + 2 + Circle.DefaultRadius * 2);
         }
 
+        internal override void Flip(Point point)
+        {
+            // IsUp swaps first, so the base flip places the name on the new side.
+            IsUp = !IsUp;
+            base.Flip(point);
+        }
+
         public override void WriteXml(XmlWriter writer)
         {
             writer.WriteAttributeString("IsUp", IsUp.ToString());

@@ -206,6 +206,20 @@ namespace 线路绘图工具
             }
         }
 
+        /// <summary>
+        /// Keeps the rectangle's shape and moves it to where the turned one lies. Each device goes
+        /// back to its place, so its own Flip turns it whichever flips first.
+        /// </summary>
+        internal override void Flip(Point point)
+        {
+            List<Point> places = Devices.ConvertAll(d => d.TopLeft);
+            TopLeft = new Point(point.X - TopLeft.X - Width, point.Y - TopLeft.Y - Height);
+            for (int i = 0; i < Devices.Count; i++)
+            {
+                Devices[i].TopLeft = places[i];
+            }
+        }
+
         public override void AddToCanvas(Canvas canvas)
         {
             base.AddToCanvas(canvas);
