@@ -356,12 +356,11 @@ namespace 线路绘图工具
 
         internal override void Flip(Point point)
         {
-            // Mirroring in both axes swaps both orientation flags before the name position is
-            // recomputed.
-            base.Flip(point);
+            // Mirroring in both axes swaps both orientation flags before the base flip places the
+            // name again.
             IsLeft = !IsLeft;
             IsUp = !IsUp;
-            SetDefaultNamePos();
+            base.Flip(point);
         }
 
         public override string ToString()

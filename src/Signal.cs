@@ -367,12 +367,11 @@ namespace 线路绘图工具
 
         internal override void Flip(Point point)
         {
-            base.Flip(point);
-            // A flip mirrors the signal, so both facing and up/down flags swap and the name is
-            // placed again.
+            // A flip mirrors the signal, so both facing and up/down flags swap before the base
+            // flip places the name again.
             IsLeft = !IsLeft;
             IsUp = !IsUp;
-            SetDefaultNamePos();
+            base.Flip(point);
         }
         #endregion
     }
