@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Xml;
 using System.Windows.Media;
+using System.Globalization;
 
 namespace 线路绘图工具
 {
@@ -81,9 +82,8 @@ namespace 线路绘图工具
 
       public override void WriteXml(XmlWriter writer)
       {
-         // Point.ToString and double.ToString use the current culture, and Point.Parse on reading
-         // must see the same format.
-         writer.WriteAttributeString("Center", center_.ToString());
+         // Point.Parse reads the invariant culture, so the centre is written in it.
+         writer.WriteAttributeString("Center", center_.ToString(CultureInfo.InvariantCulture));
          writer.WriteAttributeString("Radius", Radius.ToString());
       }
    }

@@ -58,7 +58,6 @@ namespace 线路绘图工具
             // The base constructor's context menu item at index 1 is removed, so devices show one
             // fewer entry than plain elements.
             rightButtonMenu_.Items.RemoveAt(1);
-            propertyNames_.Add("StationID");
             propertyNames_.Add("ID");
             propertyNames_.Add("NamePoint");
         }
@@ -77,21 +76,22 @@ namespace 线路绘图工具
             {
                 id_ = int.Parse(reader.GetAttribute("ID"));
                 namePoint_ = Point.Parse(reader.GetAttribute("NamePoint"));
-                base.ReadXml(reader);
-                // Reassigning Name rebuilds formattedName_ after base.ReadXml has set name_
-                // directly.
-                Name = Name; // reformat FormattedText
             }
             catch (Exception e)
             {
                 Debug.Print(e.Message);
             }
+            // The base reads the rest of the element whatever failed above, so the reader moves on.
+            base.ReadXml(reader);
+            // Reassigning Name rebuilds formattedName_ after base.ReadXml has set name_
+            // directly.
+            Name = Name; // reformat FormattedText
         }
 
         public override void WriteXml(XmlWriter writer)
         {
             writer.WriteAttributeString("ID", id_.ToString());
-            writer.WriteAttributeString("NamePoint", namePoint_.ToString());
+            writer.WriteAttributeString("NamePoint", namePoint_.ToString(CultureInfo.InvariantCulture));
             base.WriteXml(writer);
         }
 
@@ -104,8 +104,8 @@ namespace 线路绘图工具
         {
             Device d = obj as Device;
             Debug.Assert(d != null);
-            // Equal names give 0; unequal names never return 0, even when letters and number both
-            // match (for example "1A" and "A1").
+            // Equal names give 0; unequal names never return 0. When letters and number both
+            // match (for example "1A" and "A1"), the plain names decide.
             if (name_ == d.name_)
             {
                 return 0;
@@ -124,6 +124,10 @@ namespace 线路绘图工具
                 else if (comp == 0 && num > dnum)
                 {
                     return 1;
+                }
+                else if (comp == 0 && num == dnum)
+                {
+                    return string.CompareOrdinal(name_, d.name_);
                 }
                 else
                 {

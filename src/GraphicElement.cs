@@ -9,6 +9,7 @@ using System.Diagnostics;
 using System.Windows.Input;
 using System.Collections.ObjectModel;
 using System.Windows.Media;
+using System.Globalization;
 
 namespace 线路绘图工具
 {
@@ -188,8 +189,8 @@ namespace 线路绘图工具
         {
             writer.WriteAttributeString("StationID", stationID_.ToString());
             writer.WriteAttributeString("Name", Name);
-            writer.WriteAttributeString("TopLeft", TopLeft.ToString());
-            writer.WriteAttributeString("RotatePoint", rotatePoint_.ToString());
+            writer.WriteAttributeString("TopLeft", TopLeft.ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("RotatePoint", rotatePoint_.ToString(CultureInfo.InvariantCulture));
             writer.WriteAttributeString("Angle", Angle.ToString());
 
             writer.WriteStartElement("Graphics");
@@ -247,8 +248,8 @@ namespace 线路绘图工具
         /// <summary>
         /// Moves another element's graphics into this one. The offset between their top-left
         /// corners puts them in local coordinates, and they are then rotated by the other element's
-        /// angle. The graphics are moved rather than copied, so the source keeps references to the
-        /// same objects.
+        /// angle about its pivot. The graphics are moved rather than copied, so the source keeps
+        /// references to the same objects.
         /// </summary>
         internal virtual void AddGraphic(GraphicElement addingElement)
         {
@@ -257,7 +258,7 @@ namespace 线路绘图工具
             foreach (var graphic in addingElement.graphics_)
             {
                 graphic.Offset(offset_x, offset_y);
-                graphic.Rotate(new Point(offset_x, offset_y), addingElement.Angle);
+                graphic.Rotate(new Point(offset_x + addingElement.rotatePoint_.X, offset_y + addingElement.rotatePoint_.Y), addingElement.Angle);
                 graphic.Element = this;
                 graphics_.Add(graphic);
             }

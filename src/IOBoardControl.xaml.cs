@@ -195,16 +195,18 @@ namespace 线路绘图工具
             // place it elsewhere; otherwise null comes back.
             IOItem tail = null;
             int lastEmptyPort = GetLastEmptyPort();
-            if (lastEmptyPort == MAX_PORT - 1)
+            if (lastEmptyPort == MAX_PORT - 1 && IOItems[lastEmptyPort].DeviceName != IOItem.EmptyName)
             {
                 tail = IOItems[lastEmptyPort];
             }
             while (lastEmptyPort > selectedIndex)
             {
                 IOItems[lastEmptyPort] = IOItems[lastEmptyPort - 1];
+                IOItems[lastEmptyPort].PortID = lastEmptyPort;
                 --lastEmptyPort;
             }
             IOItems[selectedIndex] = ioItem;
+            ioItem.PortID = selectedIndex;
 
             IOItemGrid.ItemsSource = IOItems;
 

@@ -14,8 +14,7 @@ namespace 线路绘图工具
     {
         /// <summary>
         /// Loads both port tables from the working directory at construction. A missing or
-        /// malformed file leaves that panel partly filled or empty, because OpenIOItems swallows
-        /// every exception.
+        /// malformed file leaves that panel empty, because OpenIOItems swallows every exception.
         /// </summary>
         public IOTableWindow()
         {
@@ -135,13 +134,16 @@ namespace 线路绘图工具
                 }
             }
             catch (Exception)
-            { }
+            {
+                // A partly read table is dropped, so closing does not save it over the file.
+                panel.Children.Clear();
+            }
         }
 
         /// <summary>
         /// Each cell must hold at least three space-separated tokens: device name, integer ID,
-        /// relay name. A short line, a missing line or a bad ID throws, and OpenIOItems silently
-        /// stops loading.
+        /// relay name. A short line, a missing line or a bad ID throws, and OpenIOItems drops
+        /// the table.
         /// </summary>
         void ReadIOBoards(StreamReader sr, StackPanel panel, int nBoard)
         {
@@ -201,12 +203,11 @@ namespace 线路绘图工具
                         {
                             bSwitchSection = true;
                         }
-                        if (bOneSection && bSwitchSection) // 如果有道岔区段
+                        if (bOneSection && bSwitchSection && !bSwitchSectionAdded) // 如果有道岔区段
                         {
                             AddSwitchSection(sortedCI.SwitchSections);
                             bSwitchSectionAdded = true;
-                            // Both flags are reset so the switch sections are only added again
-                            // after another Section and non-Section pair.
+                            // The switch sections are added once for the group.
                             bOneSection = false;
                             bSwitchSection = false;
                         }
@@ -319,12 +320,15 @@ namespace 线路绘图工具
             for (int i = 0; i < this.InputPanel.Children.Count; ++i)
             {
                 IOBoardControl board = this.InputPanel.Children[i] as IOBoardControl;
-                // Index 0 fails this test, so selecting the first row inserts nothing.
-                if (board.IOItemGrid.SelectedIndex > 0)
+                if (board.IOItemGrid.SelectedIndex >= 0)
                 {
-                    // Opens a spare board first if the last one is full, so the final overflow has
-                    // somewhere to go.
-                    CheckEmptyPort(InputPanel);
+                    // Opens a spare board first if the last port of the last one is used, so the
+                    // final overflow has somewhere to go.
+                    IOBoardControl last = InputPanel.Children[InputPanel.Children.Count - 1] as IOBoardControl;
+                    if (last.IOItems[IOBoardControl.MAX_PORT - 1].DeviceName != IOItem.EmptyName)
+                    {
+                        InputPanel.Children.Add(new IOBoardControl() { BoardID = InputPanel.Children.Count });
+                    }
                     IOItem itemToIn = board.InsertIOItem(new IOItem(), board.IOItemGrid.SelectedIndex);
                     int next = i + 1;
                     while (itemToIn != null)

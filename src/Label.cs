@@ -143,7 +143,7 @@ namespace 线路绘图工具
             writer.WriteAttributeString("FontName", FontName);
             writer.WriteAttributeString("Size", Size.ToString());
             writer.WriteAttributeString("ForeColor", ForeColor);
-            writer.WriteAttributeString("TextPoint", point_.ToString());
+            writer.WriteAttributeString("TextPoint", point_.ToString(CultureInfo.InvariantCulture));
         }
 
     }

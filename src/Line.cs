@@ -3,6 +3,7 @@ using System.Linq;
 using System.Xml;
 using System.Windows.Media;
 using System.Windows;
+using System.Globalization;
 
 namespace 线路绘图工具
 {
@@ -188,8 +189,8 @@ namespace 线路绘图工具
 
         public override void WriteXml(XmlWriter writer)
         {
-            writer.WriteAttributeString("Point0", points_[0].ToString());
-            writer.WriteAttributeString("Point1", points_[1].ToString());
+            writer.WriteAttributeString("Point0", points_[0].ToString(CultureInfo.InvariantCulture));
+            writer.WriteAttributeString("Point1", points_[1].ToString(CultureInfo.InvariantCulture));
         }
 
         /// <summary>

@@ -102,13 +102,14 @@ namespace 线路绘图工具
         private void StartMoveMutiSelectedGraphic(MouseButtonEventArgs e, StationCanvas canvas)
         {
             // Starting a drag needs the press to land on the selection rectangle; a press anywhere
-            // else clears the selection.
+            // else clears the selection and begins a new rubber band.
             HitTestResult r = VisualTreeHelper.HitTest(canvas, e.GetPosition(canvas));
             if (r.VisualHit as System.Windows.Shapes.Rectangle != selectRectangle_)
             {
                 canvas.Children.Remove(selectRectangle_);
                 selectRectangle_.Width = selectRectangle_.Height = 0;
                 CleanSelectedGraphic(canvas);
+                SetSelectRect(canvas);
             }
             else
             {

@@ -19,7 +19,7 @@ namespace 线路绘图工具
             get
             {
                 object obj = GetPropertyInfo().GetValue(obj_);
-                return obj.ToString();
+                return obj == null ? "" : obj.ToString();
             }
             set
             {

@@ -1,6 +1,7 @@
 using System.Windows;
 using System.Windows.Media;
 using System.Xml;
+using System.Globalization;
 
 namespace 线路绘图工具
 {
@@ -81,7 +82,7 @@ namespace 线路绘图工具
 
         public override void WriteXml(XmlWriter writer)
         {
-            writer.WriteAttributeString("Rect", rect_.ToString());
+            writer.WriteAttributeString("Rect", rect_.ToString(CultureInfo.InvariantCulture));
         }
 	}
 }

@@ -64,7 +64,7 @@ namespace 线路绘图工具
 			ChangeSignal = changeNameID == "null" ? null :
 				new Signal { Name = GetDeviceName(changeNameID), ID = GetDeviceID(changeNameID) };
 
-			string color = reader.GetAttribute("Color");
+			SignalColor = reader.GetAttribute("Color");
 
 			Direction = reader.GetAttribute("Direction");
 

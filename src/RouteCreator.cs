@@ -135,7 +135,7 @@ namespace 线路绘图工具
             {
                 Debug.Write("Route: "+route.StartSignal.Name+" "+route.EndSignal.Name+" Incomming:");
                 foreach (Device device in route.IncomingSections)
-                    Debug.Write(route.IncomingSections[0].Name + " ");
+                    Debug.Write(device.Name + " ");
                 Debug.Write("In: ");
                 foreach (Device device in route.InSections)
                     Debug.Write(device.Name + " ");

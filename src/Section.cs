@@ -6,6 +6,7 @@ using System.Xml;
 using System.Xml.Serialization;
 using System.Diagnostics;
 using System.Windows.Controls;
+using System.Text.RegularExpressions;
 
 namespace 线路绘图工具
 {
@@ -215,7 +216,8 @@ namespace 线路绘图工具
         {
             relayDevices_.Clear();
             foreach (TrackSideDevice device in station.Devices)
-                if (device.Name.Contains(i.ToString()))
+                // The number that ends the name (EB1, PSD1) is the section index.
+                if (Regex.Match(device.Name, @"\d+$").Value == i.ToString())
                     relayDevices_.Add(device as Device);
         }
         internal string GetRelayDevices(Type type)

@@ -343,7 +343,7 @@ namespace 线路绘图工具
                 IsLeft = bool.Parse(reader.GetAttribute("IsLeft"));
                 IOType = (SignalType)Enum.Parse(typeof(SignalType),
                     reader.GetAttribute("IOType"));
-                color = reader.GetAttribute("DefaultColor");
+                color = reader.GetAttribute("DefaultColor") ?? color;
             }
             catch (Exception ex)
             {

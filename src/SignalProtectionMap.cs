@@ -34,11 +34,13 @@ namespace 线路绘图工具
         }
 
         /// <summary>
-        /// Entries are only added or overwritten, never cleared, so calling this twice keeps
-        /// results from earlier element lists.
+        /// The maps are cleared first, so each call reflects only the given elements.
         /// </summary>
         public void CreateSignalMap(List<GraphicElement> elements)
         {
+            SignalMap.Clear();
+            SignalPreMap.Clear();
+            SignalProtectPositionMap.Clear();
             foreach (GraphicElement g in elements)
             {
                 if (g is IConnectAble)
@@ -62,13 +64,11 @@ namespace 线路绘图工具
 
             for (int i = 0; i < leftPoints.Count; i++)
             {
-                Signal s = FindProtectSignal(connectableDevice as Device, leftPoints[i], elements, false);
-                HandleSwitchPosition(s, i, leftPoints);
+                FindProtectSignal(connectableDevice as Device, leftPoints, i, elements, false);
             }
             for (int i = 0; i < rightPoints.Count; i++)
             {
-                Signal s = FindProtectSignal(connectableDevice as Device, rightPoints[i], elements, true);
-                HandleSwitchPosition(s, i, rightPoints);
+                FindProtectSignal(connectableDevice as Device, rightPoints, i, elements, true);
             }
         }
 
@@ -92,24 +92,23 @@ namespace 线路绘图工具
         }
 
         /// <summary>
-        /// Uses a 0.1 tolerance on the signal's TopLeft. If several signals match, the last one in
-        /// list order is returned.
+        /// Uses a 0.1 tolerance on the signal's TopLeft against points[i]. Every signal that
+        /// matches on side gets its position.
         /// </summary>
-        private Signal FindProtectSignal(Device device, Point point, List<GraphicElement> elements, bool isSignalLeft)
+        private void FindProtectSignal(Device device, List<Point> points, int i, List<GraphicElement> elements, bool isSignalLeft)
         {
-            Signal r = null;
             foreach (GraphicElement g in elements)
             {
                 if (g is Signal)
                 {
                     Signal s = g as Signal;
                     Point o = s.TopLeft;
-                    if (Line.IsPointsMatch(o, point, 0.1))
+                    if (Line.IsPointsMatch(o, points[i], 0.1))
                     {
                         if (s.IsLeft == isSignalLeft)
                         {
                             SignalMap[s] = device;
-                            r = s;
+                            HandleSwitchPosition(s, i, points);
                         }
                         else
                         {
@@ -118,7 +117,6 @@ namespace 线路绘图工具
                     }
                 }
             }
-            return r;
         }
 
         /// <summary>

@@ -28,7 +28,7 @@ namespace 线路绘图工具
         [XmlElement("Balise", typeof(Balise))]
         [XmlElement("Axle", typeof(Axle))]
         [XmlElement("GraphicElement", typeof(GraphicElement))]
-        public List<GraphicElement> Elements { get; set; }
+        public List<GraphicElement> Elements { get; set; } = new List<GraphicElement>();
 
         public void Save(string path)
         {
@@ -640,7 +640,7 @@ namespace 线路绘图工具
 
         /// <summary>
         /// True when the side has no real neighbour. Placeholder devices named "NULL" with ID 0 are
-        /// ignored, and scanning stops at the first null entry.
+        /// ignored, and so are null entries, which stand for placeholders after a reload.
         /// </summary>
         public bool isEndNode(bool bLeft)
         {
@@ -650,7 +650,7 @@ namespace 线路绘图工具
             {
                 if (node == null)
                 {
-                    break;
+                    continue;
                 }
 
                 if (node.NodeDevice.Name == "NULL" &&
