@@ -195,7 +195,7 @@ namespace 线路绘图工具
             // place it elsewhere; otherwise null comes back.
             IOItem tail = null;
             int lastEmptyPort = GetLastEmptyPort();
-            if (lastEmptyPort == MAX_PORT - 1 && IOItems[lastEmptyPort].DeviceName != IOItem.EmptyName)
+            if (IsLastPortUsed)
             {
                 tail = IOItems[lastEmptyPort];
             }
@@ -211,6 +211,14 @@ namespace 线路绘图工具
             IOItemGrid.ItemsSource = IOItems;
 
             return tail;
+        }
+
+        /// <summary>
+        /// True when port 15 holds a relay, so an insert pushes an item off the board.
+        /// </summary>
+        internal bool IsLastPortUsed
+        {
+            get { return IOItems[MAX_PORT - 1].DeviceName != IOItem.EmptyName; }
         }
 
         /// <summary>

@@ -324,8 +324,7 @@ namespace 线路绘图工具
                 {
                     // Opens a spare board first if the last port of the last one is used, so the
                     // final overflow has somewhere to go.
-                    IOBoardControl last = InputPanel.Children[InputPanel.Children.Count - 1] as IOBoardControl;
-                    if (last.IOItems[IOBoardControl.MAX_PORT - 1].DeviceName != IOItem.EmptyName)
+                    if ((InputPanel.Children[InputPanel.Children.Count - 1] as IOBoardControl).IsLastPortUsed)
                     {
                         InputPanel.Children.Add(new IOBoardControl() { BoardID = InputPanel.Children.Count });
                     }

@@ -73,21 +73,17 @@ namespace 线路绘图工具
         }
 
         /// <summary>
-        /// The position is set only for the signal that matched on side; a null signal leaves the
-        /// map unchanged.
+        /// The position is set only for a signal that matched on side.
         /// </summary>
         private void HandleSwitchPosition(Signal signal, int i, List<Point> points)
         {
-            if (signal != null)
+            if (points.Count == 2)
             {
-                if (points.Count == 2)
-                {
-                    SignalProtectPositionMap[signal] = i == 0 ? RailSwitch.SwitchPosition.PosNormal : RailSwitch.SwitchPosition.PosReverse;
-                }
-                else
-                {
-                    SignalProtectPositionMap[signal] = RailSwitch.SwitchPosition.PosNeither;
-                }
+                SignalProtectPositionMap[signal] = i == 0 ? RailSwitch.SwitchPosition.PosNormal : RailSwitch.SwitchPosition.PosReverse;
+            }
+            else
+            {
+                SignalProtectPositionMap[signal] = RailSwitch.SwitchPosition.PosNeither;
             }
         }
 
