@@ -330,14 +330,14 @@ namespace 线路绘图工具
             return null;
         }
 
-        internal void GetProperties(ObservableCollection<PropertyTranslator> collection_)
+        internal void GetProperties(ObservableCollection<PropertyTranslator> collection)
         {
             for (int i = 0; i < graphics_.Count; ++i)
             {
                 var pNames = graphics_[i].PropertyNames;
                 for (int j = 0; j < pNames.Count; ++j)
                 {
-                    collection_.Add(new PropertyTranslator(graphics_[i], pNames[j]));
+                    collection.Add(new PropertyTranslator(graphics_[i], pNames[j]));
                 }
             }
         }

@@ -22,7 +22,7 @@ namespace 线路绘图工具
             OpenIOItems(InputPanel, "InputIO.txt");
             OpenIOItems(OutputPanel, "OutputIO.txt");
             // Closing is hooked here so the window only hides. Window_Closed, which saves both
-            // tables, runs only after Destory removes this handler.
+            // tables, runs only after Destroy removes this handler.
             this.Closing += new System.ComponentModel.CancelEventHandler(IOTableWindow_Closing);
         }
 
@@ -40,7 +40,7 @@ namespace 线路绘图工具
         /// Removes the hide-on-close handler first, so Close really closes the window and
         /// Window_Closed writes both files.
         /// </summary>
-        public void Destory()
+        public void Destroy()
         {
             this.Closing -= new System.ComponentModel.CancelEventHandler(IOTableWindow_Closing);
             this.Close();
@@ -60,7 +60,7 @@ namespace 线路绘图工具
         {
             if (panel.Children.Count <= 0)
                 return;
-            using (StreamWriter sr = new StreamWriter(fileName))
+            using (StreamWriter sw = new StreamWriter(fileName))
             {
                 // Each column's width is the length of an IOItem formatted with empty fields. This
                 // keeps the header indices aligned over the port cells.
@@ -69,22 +69,22 @@ namespace 线路绘图工具
                 // Builds a format such as "{0, -12}" when the item width is 12. This left-aligns
                 // each board index in a column of the same width.
                 string width = string.Format("{{0, -{0}}}", itemWidth);
-                int portNum = panel.Children.Count;
-                for (int i = 0; i < portNum; ++i)
+                int boardCount = panel.Children.Count;
+                for (int i = 0; i < boardCount; ++i)
                 {
-                    sr.Write(width, i.ToString());
+                    sw.Write(width, i.ToString());
                 }
-                sr.WriteLine();
+                sw.WriteLine();
                 // Rows are ports and columns are boards. Every board must hold at least MAX_PORT
                 // items, or the indexer fails.
                 for (int i = 0; i < IOBoardControl.MAX_PORT; ++i)
                 {
                     foreach (IOBoardControl board in panel.Children)
                     {
-                        sr.Write(board.IOItems[i].ToString());
+                        sw.Write(board.IOItems[i].ToString());
                     }
 
-                    sr.WriteLine();
+                    sw.WriteLine();
                 }
             }
 
@@ -128,7 +128,7 @@ namespace 线路绘图工具
                     // 先读取板卡数量,就是第一行的列数
                     int nboards = ReadBoardCount(sr);
                     // 构建控件数据
-                    CreateIOBorads(panel, nboards);
+                    CreateIOBoards(panel, nboards);
                     // 读取端口内容
                     ReadIOBoards(sr, panel, nboards);
                 }
@@ -164,7 +164,7 @@ namespace 线路绘图工具
             }
         }
 
-        void CreateIOBorads(StackPanel panel, int nBoard)
+        void CreateIOBoards(StackPanel panel, int nBoard)
         {
             for (int i = 0; i < nBoard; ++i)
             {

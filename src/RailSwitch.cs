@@ -221,7 +221,7 @@ namespace 线路绘图工具
                 return;
             }
             // adding line success
-            Line addingPologon = graphics_[graphics_.Count - 1] as Line;
+            Line addingLine = graphics_[graphics_.Count - 1] as Line;
             int matchSectionIndex = -1;
             for (int i = 0; i < count; i++)
             {
@@ -229,7 +229,7 @@ namespace 线路绘图工具
                 // covering all four pairings.
                 for (int pIndex = 0; pIndex < 4; pIndex++)
                 {
-                    if (Line.IsPointsMatch(addingPologon.Points[pIndex / 2], (graphics_[i] as Line).Points[pIndex % 2], 0.01))
+                    if (Line.IsPointsMatch(addingLine.Points[pIndex / 2], (graphics_[i] as Line).Points[pIndex % 2], 0.01))
                     {
                         matchSectionIndex = i;
                         break;

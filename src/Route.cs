@@ -86,11 +86,11 @@ namespace 线路绘图工具
 
         private void ReadSwitches(XmlReader reader)
         {
-            string doubles = reader.GetAttribute("InSwitches");
+            string switches = reader.GetAttribute("InSwitches");
             // Splitting on an empty char array splits on whitespace; empty pieces from the
             // trailing space are skipped.
-            string[] dList = doubles.Split(new char[0]);
-            foreach (string s in dList)
+            string[] sList = switches.Split(new char[0]);
+            foreach (string s in sList)
             {
                 if (s.Length > 0)
                 {

@@ -406,10 +406,10 @@ namespace 线路绘图工具
 
         private void HandleSwitchInLine(TopolotyNode startNode, int i)
         {
-            RailSwitch node = startNode.NodeDevice as RailSwitch;
+            RailSwitch railSwitch = startNode.NodeDevice as RailSwitch;
             // A switch not facing left branches to the right: the first right node is normal and
             // any other is reverse.
-            if (!node.IsLeft)
+            if (!railSwitch.IsLeft)
                 lineRoute_.SwitchPositions.Add(i == 0 ? RailSwitch.SwitchPosition.PosNormal : RailSwitch.SwitchPosition.PosReverse);
             else
             {

@@ -34,14 +34,14 @@ namespace 线路绘图工具
         /// </summary>
         static Section()
         {
-            DistanceWidthLogic = 120;
+            DistanceWithLogic = 120;
             DistanceWithoutLogic = 80;
         }
 
         /// <summary>
         /// 默认带逻辑区段的长度
         /// </summary>
-        public static double DistanceWidthLogic { get; set; }
+        public static double DistanceWithLogic { get; set; }
         /// <summary>
         /// 默认不带逻辑区段的长度
         /// </summary>
@@ -65,7 +65,7 @@ namespace 线路绘图工具
             {
                 logicCount_ = value;
                 //根据带逻辑区段还是不带逻辑区段设置默认长度
-                Distance = logicCount_ == 0 ? DistanceWithoutLogic : DistanceWidthLogic;
+                Distance = logicCount_ == 0 ? DistanceWithoutLogic : DistanceWithLogic;
                 SetLogicNames();
             }
         }

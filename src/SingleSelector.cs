@@ -9,7 +9,7 @@ namespace 线路绘图工具
         private GraphicElement clickedElement_ = null;
         private GraphicElement connectElement_ = null;
         private Line firstConnectLine_ = null;
-        private int fistConnectFlag_ = -1;
+        private int firstConnectFlag_ = -1;
 
         static internal GraphicElement AddingElement
         {
@@ -73,7 +73,7 @@ namespace 线路绘图工具
             if (connectElement_ != null)
             {
                 firstConnectLine_ = connectElement_.GetConnectLine();
-                fistConnectFlag_ = firstConnectLine_.ConnectFlag;
+                firstConnectFlag_ = firstConnectLine_.ConnectFlag;
             }
         }
 
@@ -91,7 +91,7 @@ namespace 线路绘图工具
                 // Converts the connect point into the coordinates of the line's element before
                 // moving the end point.
                 Point endpoint = connectElement_.TranslatePoint(point, firstConnectLine_.Element);
-                firstConnectLine_.MovePointTo(fistConnectFlag_, endpoint);
+                firstConnectLine_.MovePointTo(firstConnectFlag_, endpoint);
             }
         }
 

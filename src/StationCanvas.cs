@@ -52,8 +52,8 @@ namespace 线路绘图工具
         /// </summary>
         private int[] curIDs_ = new int[3];
         // Sorted by CI 
-        private List<SortedCIElements> sortedElements_ = new List<SortedCIElements>();
-        internal List<SortedCIElements> SortedCI { get { return sortedElements_; } }
+        private List<SortedCIElements> sortedCI_ = new List<SortedCIElements>();
+        internal List<SortedCIElements> SortedCI { get { return sortedCI_; } }
 
         public StationCanvas()
         {
@@ -145,7 +145,7 @@ namespace 线路绘图工具
         /// </summary>
         internal void SortChildElements()
         {
-            sortedElements_.Clear();
+            sortedCI_.Clear();
             SortedElements.Clear();
             SwitchSections.Clear();
             DoubleSwitches.Clear();
@@ -158,7 +158,7 @@ namespace 线路绘图工具
             // are created.
             for (int nCICount = 0; nCICount <= nMaxCI; nCICount++)
             {
-                sortedElements_.Add(new SortedCIElements());
+                sortedCI_.Add(new SortedCIElements());
                 if (SortDeviceByName)
                 {
                     AddSortedDevices(nCICount);
@@ -181,7 +181,7 @@ namespace 线路绘图工具
         // Add all sorted elements
         private void AddAll()
         {
-            foreach (SortedCIElements sortedCIElements in sortedElements_)
+            foreach (SortedCIElements sortedCIElements in sortedCI_)
             {
                 foreach (GraphicElement element in sortedCIElements.SortedElements)
                 {
@@ -189,7 +189,7 @@ namespace 线路绘图工具
                 }
             }
 
-            foreach (SortedCIElements sortedCIElements in sortedElements_)
+            foreach (SortedCIElements sortedCIElements in sortedCI_)
             {
                 foreach (SwitchSection element in sortedCIElements.SwitchSections)
                 {
@@ -197,7 +197,7 @@ namespace 线路绘图工具
                 }
             }
 
-            foreach (SortedCIElements sortedCIElements in sortedElements_)
+            foreach (SortedCIElements sortedCIElements in sortedCI_)
             {
                 foreach (RailSwitch element in sortedCIElements.DoubleSwitches)
                 {
@@ -212,7 +212,7 @@ namespace 线路绘图工具
             foreach (GraphicElement o in Children.OfType<GraphicElement>())
             {
                 bool bAdded = false;
-                foreach (SortedCIElements sortedCIElements in sortedElements_)
+                foreach (SortedCIElements sortedCIElements in sortedCI_)
                 {
                     if (sortedCIElements.SortedElements.Contains(o))
                     {
@@ -223,7 +223,7 @@ namespace 线路绘图工具
 
                 if (!bAdded)
                 {
-                    sortedElements_[maxCI_ID].SortedElements.Add(o);
+                    sortedCI_[maxCI_ID].SortedElements.Add(o);
                 }
             }
         }
@@ -240,7 +240,7 @@ namespace 线路绘图工具
                 {
                     if ((o as Device).StationID == ciID)
                     {
-                        sortedElements_[ciID].SortedElements.Add(o as GraphicElement);
+                        sortedCI_[ciID].SortedElements.Add(o as GraphicElement);
                     }
                 }
             }
@@ -377,7 +377,7 @@ namespace 线路绘图工具
             {
                 XmlSerializer xmlBalise = new XmlSerializer(typeof(List<Balise>));
                 List<Balise> balises = new List<Balise>();
-                foreach (SortedCIElements sortedCIElements in sortedElements_)
+                foreach (SortedCIElements sortedCIElements in sortedCI_)
                 {
                     foreach (GraphicElement element in sortedCIElements.SortedElements)
                     {
@@ -447,7 +447,7 @@ namespace 线路绘图工具
         /// </summary>
         private void AddSwitchSection(int ciID, bool bSort)
         {
-            foreach (GraphicElement element in sortedElements_[ciID].SortedElements)
+            foreach (GraphicElement element in sortedCI_[ciID].SortedElements)
             {
                 RailSwitch rs = element as RailSwitch;
                 if (rs == null)
@@ -455,7 +455,7 @@ namespace 线路绘图工具
                     continue;
                 }
 
-                SwitchSection sw = sortedElements_[ciID].SwitchSections.Find(ss =>
+                SwitchSection sw = sortedCI_[ciID].SwitchSections.Find(ss =>
                 {
                     return (ss.Name == rs.SectionName) && (ss.StationID == rs.StationID);
                 });
@@ -485,12 +485,12 @@ namespace 线路绘图工具
                         ss.ID = rs.SectionID;
                     }
 
-                    sortedElements_[ciID].SwitchSections.Add(ss);
+                    sortedCI_[ciID].SwitchSections.Add(ss);
                 }
             }
         }
 
-        // Add specifled devices to the same CI
+        // Add specified devices to the same CI
         private void AddSortedElement(Type elementType, int ciID, int idIndex)
         {
             List<Device> elements = new List<Device>();
@@ -498,8 +498,8 @@ namespace 线路绘图工具
             {
                 if (o is Device)
                 {
-                    Device signal = o as Device;
-                    if (signal.StationID != ciID)
+                    Device device = o as Device;
+                    if (device.StationID != ciID)
                     {
                         continue;
                     }
@@ -507,7 +507,7 @@ namespace 线路绘图工具
                     Type type = o.GetType();
                     if (type.IsSubclassOf(elementType) || type == elementType)
                     {
-                        elements.Add(signal);
+                        elements.Add(device);
                     }
                 }
             }
@@ -515,10 +515,10 @@ namespace 线路绘图工具
             // Uses the Device's own comparison. IDs are then handed out in this order from the
             // chosen counter, which carries over from the previous CI.
             elements.Sort();
-            foreach (Device signal in elements)
+            foreach (Device device in elements)
             {
-                signal.ID = curIDs_[idIndex]++;
-                sortedElements_[ciID].SortedElements.Add(signal);
+                device.ID = curIDs_[idIndex]++;
+                sortedCI_[ciID].SortedElements.Add(device);
             }
         }
 
@@ -582,7 +582,7 @@ namespace 线路绘图工具
                 d2.DoubleName = d1.Name;
                 d1.DoubleID = d2.ID;
                 d2.DoubleID = d1.ID;
-                sortedElements_[d1.StationID].DoubleSwitches.Add(d1);
+                sortedCI_[d1.StationID].DoubleSwitches.Add(d1);
             }
         }
 

@@ -60,9 +60,9 @@ namespace 线路绘图工具
                     // doors and relay buttons.
                     if (szdoors != "")
                     {
-                        string szCommondButtons = sec.GetRelayDevices(typeof(RelayButton));
+                        string szRelayButtons = sec.GetRelayDevices(typeof(RelayButton));
                         sw.WriteLine(string.Format("{0, -8}: {1, -14}{2}",
-                           sec.NameID, szdoors, szCommondButtons));
+                           sec.NameID, szdoors, szRelayButtons));
                     }
                 }
             }
@@ -227,11 +227,11 @@ namespace 线路绘图工具
         {
             get
             {
-                return Section.DistanceWidthLogic;
+                return Section.DistanceWithLogic;
             }
             set
             {
-                Section.DistanceWidthLogic = value;
+                Section.DistanceWithLogic = value;
             }
         }
         public double 股道长度
@@ -610,13 +610,13 @@ namespace 线路绘图工具
 
         public void WriteXml(XmlWriter writer)
         {
-            WriteXMLAttribue(writer, this);
+            WriteXMLAttribute(writer, this);
 
             writer.WriteStartElement("LeftNodes");
             foreach (TopolotyNode refDevice in leftNodes_)
             {
                 writer.WriteStartElement("Node");
-                WriteXMLAttribue(writer, refDevice);
+                WriteXMLAttribute(writer, refDevice);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
@@ -625,13 +625,13 @@ namespace 线路绘图工具
             foreach (TopolotyNode refDevice in rightNodes_)
             {
                 writer.WriteStartElement("Node");
-                WriteXMLAttribue(writer, refDevice);
+                WriteXMLAttribute(writer, refDevice);
                 writer.WriteEndElement();
             }
             writer.WriteEndElement();
         }
 
-        private void WriteXMLAttribue(XmlWriter writer, TopolotyNode node)
+        private void WriteXMLAttribute(XmlWriter writer, TopolotyNode node)
         {
             writer.WriteAttributeString("DeviceName", node.NodeDevice.Name);
             writer.WriteAttributeString("DeviceID", node.NodeDevice.ID.ToString());
@@ -645,7 +645,7 @@ namespace 线路绘图工具
         public bool isEndNode(bool bLeft)
         {
             List<TopolotyNode> nodes = bLeft ? leftNodes_ : rightNodes_;
-            bool bSigle = true;
+            bool bSingle = true;
             foreach (TopolotyNode node in nodes)
             {
                 if (node == null)
@@ -659,11 +659,11 @@ namespace 线路绘图工具
                     continue;
                 }
 
-                bSigle = false;
+                bSingle = false;
                 break;
             }
 
-            return bSigle;
+            return bSingle;
         }
     }
 }
