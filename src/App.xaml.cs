@@ -2,7 +2,7 @@ using System.Windows;
 
 namespace 线路绘图工具
 {
-    public partial class App : System.Windows.Application
+    public partial class App : Application
     {
     }
 }

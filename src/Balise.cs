@@ -3,7 +3,6 @@ using System.Windows.Shapes;
 using System.Xml;
 using System.Windows.Media;
 using System.Globalization;
-using 线路绘图工具;
 
 namespace 线路绘图工具
 {
@@ -43,7 +42,7 @@ namespace 线路绘图工具
                new Typeface("微软雅黑"), 10, Brushes.Silver);
 
             // Centres the text on the 8-wide body: a 20-wide name gives x = 4 - 10 = -6.
-            namePoint_.X = (double)(4 - formattedName_.Width / 2);
+            namePoint_.X = 4 - formattedName_.Width / 2;
 
             InvalidateVisual();
          }

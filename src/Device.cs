@@ -39,7 +39,7 @@ namespace 线路绘图工具
             }
         }
 
-        protected override void OnRender(System.Windows.Media.DrawingContext dc)
+        protected override void OnRender(DrawingContext dc)
         {
             base.OnRender(dc);
             if (formattedName_ != null)

@@ -126,7 +126,7 @@ namespace 线路绘图工具
             }
         }
 
-        public System.Windows.Controls.ContextMenu RightButtonMenu
+        public ContextMenu RightButtonMenu
         {
             get
             {
@@ -278,12 +278,12 @@ namespace 线路绘图工具
 
         protected override void OnMouseEnter(MouseEventArgs e)
         {
-            System.Windows.Application.Current.MainWindow.Cursor = Cursors.Hand;
+            Application.Current.MainWindow.Cursor = Cursors.Hand;
         }
 
         protected override void OnMouseLeave(MouseEventArgs e)
         {
-            System.Windows.Application.Current.MainWindow.Cursor = Cursors.Arrow;
+            Application.Current.MainWindow.Cursor = Cursors.Arrow;
         }
 
         internal bool IsConnectToPoint(Point canvasPoint, double precision)

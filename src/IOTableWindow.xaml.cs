@@ -23,7 +23,7 @@ namespace 线路绘图工具
             OpenIOItems(OutputPanel, "OutputIO.txt");
             // Closing is hooked here so the window only hides. Window_Closed, which saves both
             // tables, runs only after Destroy removes this handler.
-            this.Closing += new System.ComponentModel.CancelEventHandler(IOTableWindow_Closing);
+            this.Closing += IOTableWindow_Closing;
         }
 
         /// <summary>
@@ -42,7 +42,7 @@ namespace 线路绘图工具
         /// </summary>
         public void Destroy()
         {
-            this.Closing -= new System.ComponentModel.CancelEventHandler(IOTableWindow_Closing);
+            this.Closing -= IOTableWindow_Closing;
             this.Close();
         }
 
@@ -64,8 +64,7 @@ namespace 线路绘图工具
             {
                 // Each column's width is the length of an IOItem formatted with empty fields. This
                 // keeps the header indices aligned over the port cells.
-                string tmp = string.Format(IOItem.FormatStr, "", "", "", "");
-                int itemWidth = tmp.Length;
+                int itemWidth = string.Format(IOItem.FormatStr, "", "", "", "").Length;
                 // Builds a format such as "{0, -12}" when the item width is 12. This left-aligns
                 // each board index in a column of the same width.
                 string width = string.Format("{{0, -{0}}}", itemWidth);
@@ -157,9 +156,9 @@ namespace 线路绘图工具
                 {
                     string[] items = ioports[ii].Split(new char[] { ' ' }, StringSplitOptions.RemoveEmptyEntries);
                     // 正常来讲，应该有三个字符串
-                    (((panel.Children[ii] as IOBoardControl).IOItems[i])).DeviceName = items[0];
-                    (((panel.Children[ii] as IOBoardControl).IOItems[i])).DeviceID = int.Parse(items[1]);
-                    (((panel.Children[ii] as IOBoardControl).IOItems[i])).RelayName = items[2];
+                    (panel.Children[ii] as IOBoardControl).IOItems[i].DeviceName = items[0];
+                    (panel.Children[ii] as IOBoardControl).IOItems[i].DeviceID = int.Parse(items[1]);
+                    (panel.Children[ii] as IOBoardControl).IOItems[i].RelayName = items[2];
                 }
             }
         }
@@ -211,7 +210,7 @@ namespace 线路绘图工具
                             bOneSection = false;
                             bSwitchSection = false;
                         }
-                        AddDevice(ci as TrackSideDevice);
+                        AddDevice(tsd);
                     }
                 }
                 // Nothing followed the sections, so the switch sections go last.
@@ -272,7 +271,6 @@ namespace 线路绘图工具
         /// </summary>
         void AddRelay(StackPanel panel, IOItem item)
         {
-            IOBoardControl board = null;
             if (panel.Children.Count == 0)
             {
                 panel.Children.Add(new IOBoardControl() { BoardID = 0 });
@@ -281,7 +279,7 @@ namespace 线路绘图工具
             {
                 CheckEmptyPort(panel);
             }
-            board = panel.Children[panel.Children.Count - 1] as IOBoardControl;
+            IOBoardControl board = panel.Children[panel.Children.Count - 1] as IOBoardControl;
             board.AddRelay(item);
         }
 
@@ -308,7 +306,7 @@ namespace 线路绘图工具
 
         public void HideToolBar()
         {
-            this.MyToolBar.Visibility = System.Windows.Visibility.Hidden;
+            this.MyToolBar.Visibility = Visibility.Hidden;
         }
 
         /// <summary>

@@ -57,7 +57,7 @@ namespace 线路绘图工具
             bMutiMove_ = false;
         }
 
-        public void OnMouseMove(System.Windows.Input.MouseEventArgs e, StationCanvas canvas)
+        public void OnMouseMove(MouseEventArgs e, StationCanvas canvas)
         {
             if (e.LeftButton == MouseButtonState.Pressed)
             {

@@ -96,9 +96,6 @@ namespace 线路绘图工具
         private void ParsePropertyValue(PropertyInfo info, string value)
         {
             Type t = info.PropertyType;
-            // Used only as a placeholder; on failure every Parse overload is tried before giving
-            // up.
-            object r = Activator.CreateInstance(t);
             MethodInfo[] methodInfos = t.GetMethods();
             foreach (MethodInfo method in methodInfos)
             {
@@ -108,8 +105,7 @@ namespace 线路绘图工具
                     {
                         // Overloads with other parameter counts throw here and are skipped; the
                         // first that succeeds ends the search.
-                        r = method.Invoke(t, new object[] { value });
-                        info.SetValue(obj_, r);
+                        info.SetValue(obj_, method.Invoke(t, new object[] { value }));
                     }
                     catch (Exception)
                     {

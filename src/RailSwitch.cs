@@ -87,8 +87,8 @@ namespace 线路绘图工具
 			propertyNames_.Add("DoubleID");
             propertyNames_.Add("NormalDistance");
             propertyNames_.Add("ReverseDistance");
-			AddMenuItem("To normal", new RoutedEventHandler(MenuToNormal_Click));
-			AddMenuItem("To reverse", new RoutedEventHandler(MenuToReverse_Click));
+			AddMenuItem("To normal", MenuToNormal_Click);
+			AddMenuItem("To reverse", MenuToReverse_Click);
 		}
 
         internal override void AddDefaultRelays()

@@ -30,7 +30,6 @@ namespace 线路绘图工具
 
 		public override void SetDefaultNamePos()
 		{
-			Rectangle rect = graphics_[0] as Rectangle;
 			namePoint_ = new System.Windows.Point(-formattedName_.Width / 2, -3);
 		}
 

@@ -74,9 +74,6 @@ namespace 线路绘图工具
             ReadSwitches(reader);
 
 			// 进路无设备表提前，会丢失门和继电器设备
-			string incDoors = reader.GetAttribute("IncomingDoors");
-			string inDoors = reader.GetAttribute("InDoors");
-			string relays = reader.GetAttribute("Relays");
 			SetSectionDevice(reader, "IncomingDoors", IncomingDoors);
 			SetSectionDevice(reader, "InDoors", InDoors);
 			SetSectionDevice(reader, "Relays", Relays);

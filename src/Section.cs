@@ -182,7 +182,7 @@ namespace 线路绘图工具
                 Direction = (DefaultDirection)Enum.Parse(typeof(DefaultDirection),
                     reader.GetAttribute("Direction"));
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Debug.Print("Section format changed!");
             }
@@ -218,7 +218,7 @@ namespace 线路绘图工具
             foreach (TrackSideDevice device in station.Devices)
                 // The number that ends the name (EB1, PSD1) is the section index.
                 if (Regex.Match(device.Name, @"\d+$").Value == i.ToString())
-                    relayDevices_.Add(device as Device);
+                    relayDevices_.Add(device);
         }
         internal string GetRelayDevices(Type type)
         {

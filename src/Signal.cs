@@ -259,7 +259,7 @@ namespace 线路绘图工具
         #region 构造函数
         public Signal()
         {
-            AddMenuItem("Add button", new RoutedEventHandler(MenuAddButton_Click));
+            AddMenuItem("Add button", MenuAddButton_Click);
             propertyNames_.Add("IsSingleMode");
             propertyNames_.Add("IOType");
             propertyNames_.Add("DefaultColor");
@@ -275,8 +275,6 @@ namespace 线路绘图工具
 
         private void MenuAddButton_Click(object sender, RoutedEventArgs e)
         {
-            // 获取灯光设备
-            Circle circle = graphics_[graphics_.Count - 1] as Circle;
             Point point = new Point(0,0);
             // Places the button beyond the lamp on the side the signal faces.
             point.X += IsLeft ? -Margin+Circle.DefaultRadius: Margin- Circle.DefaultRadius;
@@ -345,7 +343,7 @@ namespace 线路绘图工具
                     reader.GetAttribute("IOType"));
                 color = reader.GetAttribute("DefaultColor") ?? color;
             }
-            catch (Exception ex)
+            catch (Exception)
             {
                 Debug.Print("Signal XML format Changed!");
             }

@@ -120,10 +120,9 @@ namespace 线路绘图工具
 
         public override void SetDefaultNamePos()
         {
-            Rectangle r = graphics_[0] as Rectangle;
             // Centres the name horizontally and places it above the button when up, below it when
             // down, with a 2-unit gap.
-            namePoint_ = new System.Windows.Point(-formattedName_.Width / 2, IsUp ?
+            namePoint_ = new Point(-formattedName_.Width / 2, IsUp ?
                 Signal.Margin - 2 - formattedName_.Height - Circle.DefaultRadius * 2 :
                 -Signal.Margin + 2 + Circle.DefaultRadius * 2);
         }
@@ -163,7 +162,7 @@ namespace 线路绘图工具
             }
             catch (Exception e)
             {
-                System.Diagnostics.Debug.WriteLine(e.ToString());
+                Debug.WriteLine(e.ToString());
             }
             // The base call restores graphics_, so the colour is applied after it. A null
             // ForeColor attribute leaves the stored brush as it is.

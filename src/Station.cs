@@ -118,7 +118,7 @@ namespace 线路绘图工具
             propertyNames_.Add("Height");
             propertyNames_.Add("Section_0");
             propertyNames_.Add("Section_1");
-            Devices = new System.Collections.Generic.List<TrackSideDevice>();
+            Devices = new List<TrackSideDevice>();
         }
 
         public override void CreateDefaultGraphic()

@@ -391,8 +391,7 @@ namespace 线路绘图工具
 
                 foreach (SwitchSection element in SwitchSections)
                 {
-                    IBaliseCreator bc = element;
-                    CreateBalise(bc, balises);
+                    CreateBalise(element, balises);
                 }
 
                 xmlBalise.Serialize(ioBalises, balises);
